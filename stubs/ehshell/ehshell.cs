@@ -3,7 +3,6 @@
 // something is playing.
 using System;
 using System.Collections.Generic;
-using Microsoft.MediaCenter.Hosting;
 
 namespace Microsoft.MediaCenter.Hosting
 {
