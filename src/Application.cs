@@ -87,7 +87,6 @@ namespace HuluLauncher
                 // 500 ms.
                 _windowWatchTimer.Change(-1, -1);
                 LogException(ex);
-                throw ex;
             }
         });
         /// <summary>
