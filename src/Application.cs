@@ -77,6 +77,7 @@ namespace HuluLauncher
                     {
                         _huluDesktop = procs[0];
                         _huluDesktop.CloseMainWindow();
+                        _huluDesktop.Dispose();
                         _windowWatchTimer.Change(-1, -1);
                     }
                 }
@@ -182,6 +183,7 @@ namespace HuluLauncher
 
                 // wait for the HuluDesktop starter process to exit
                 starterProcess.WaitForExit();
+                starterProcess.Dispose();
 
                 // at this point the starter process will have fired off the HuluDesktop process
                 Process _huluDesktop = null;
@@ -210,6 +212,7 @@ namespace HuluLauncher
                     // Blocks the add-in thread until the player exits, either by the user or by
                     // the watch timer's CloseMainWindow.
                     _huluDesktop.WaitForExit();
+                    _huluDesktop.Dispose();
                 }
 
                 if (_mediaCenterProcess != null)
