@@ -62,7 +62,7 @@ namespace HuluLauncher
 
                 if (_mediaCenterProcess == null)
                 {
-                    _windowWatchTimer.Change(-1, -1);
+                    _windowWatchTimer.Change(Timeout.Infinite, Timeout.Infinite);
                     return;
                 }
 
@@ -78,7 +78,7 @@ namespace HuluLauncher
                         _huluDesktop = procs[0];
                         _huluDesktop.CloseMainWindow();
                         _huluDesktop.Dispose();
-                        _windowWatchTimer.Change(-1, -1);
+                        _windowWatchTimer.Change(Timeout.Infinite, Timeout.Infinite);
                     }
                 }
             }
@@ -86,15 +86,15 @@ namespace HuluLauncher
             {
                 // Disarm before logging so a repeating failure is logged once rather than every
                 // 500 ms.
-                _windowWatchTimer.Change(-1, -1);
+                _windowWatchTimer.Change(Timeout.Infinite, Timeout.Infinite);
                 LogException(ex);
             }
         });
         /// <summary>
-        /// Created disabled (due time -1); GoToMenu arms it with Change(0, 500) once the player is
-        /// up, so it ticks every 500 ms.
+        /// Created disabled (due time Timeout.Infinite); GoToMenu arms it with Change(0, 500) once
+        /// the player is up, so it ticks every 500 ms.
         /// </summary>
-        static private System.Threading.Timer _windowWatchTimer = new System.Threading.Timer(timer, null, -1, 500);   // after the HuluDesktop player launches, watch for MCE to return to the foreground and close the player then
+        static private System.Threading.Timer _windowWatchTimer = new System.Threading.Timer(timer, null, Timeout.Infinite, 500);   // after the HuluDesktop player launches, watch for MCE to return to the foreground and close the player then
 
         static private string _logPath = string.Empty;
         private AddInHost _host;
@@ -219,7 +219,7 @@ namespace HuluLauncher
                 {
                     // Stop watching before bringing Media Center forward, otherwise a tick could
                     // see it in front and close a player started later.
-                    _windowWatchTimer.Change(-1, -1);
+                    _windowWatchTimer.Change(Timeout.Infinite, Timeout.Infinite);
 
                     // go back to MCE
                     SendMessage(_mediaCenterProcess.MainWindowHandle, WM_SYSCOMMAND, SC_MAXIMIZE, 0);
