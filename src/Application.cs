@@ -45,7 +45,7 @@ namespace HuluLauncher
         /// Runs on a thread-pool thread. It stops itself when no ehshell process is found or once
         /// the player has been asked to close, so it fires at most one close per arming.
         /// </summary>
-        static private TimerCallback timer = new TimerCallback((sender) =>
+        static private TimerCallback _windowWatchCallback = new TimerCallback((sender) =>
         {
             try
             {
@@ -94,7 +94,7 @@ namespace HuluLauncher
         /// Created disabled (due time Timeout.Infinite); GoToMenu arms it with Change(0, 500) once
         /// the player is up, so it ticks every 500 ms.
         /// </summary>
-        static private System.Threading.Timer _windowWatchTimer = new System.Threading.Timer(timer, null, Timeout.Infinite, 500);   // after the HuluDesktop player launches, watch for MCE to return to the foreground and close the player then
+        static private System.Threading.Timer _windowWatchTimer = new System.Threading.Timer(_windowWatchCallback, null, Timeout.Infinite, 500);   // after the HuluDesktop player launches, watch for MCE to return to the foreground and close the player then
 
         static private string _logPath = string.Empty;
         private AddInHost _host;
