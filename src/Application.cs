@@ -70,14 +70,14 @@ namespace HuluLauncher
                 // player, so the player gets a close request.
                 if (_mediaCenterProcess.MainWindowHandle == GetForegroundWindow())
                 {
-                    Process _huluDesktop = null;
+                    Process huluDesktop = null;
 
                     Process[] procs = Process.GetProcessesByName("HuluDesktop");
                     if (procs.Length > 0)
                     {
-                        _huluDesktop = procs[0];
-                        _huluDesktop.CloseMainWindow();
-                        _huluDesktop.Dispose();
+                        huluDesktop = procs[0];
+                        huluDesktop.CloseMainWindow();
+                        huluDesktop.Dispose();
                         _windowWatchTimer.Change(Timeout.Infinite, Timeout.Infinite);
                     }
                 }
@@ -186,7 +186,7 @@ namespace HuluLauncher
                 starterProcess.Dispose();
 
                 // at this point the starter process will have fired off the HuluDesktop process
-                Process _huluDesktop = null;
+                Process huluDesktop = null;
                     
                 // wait for HuluDesktop to exit, and meanwhile maximize it if it's already running
                 Process[] procs2 = Process.GetProcessesByName("HuluDesktop");
@@ -195,14 +195,14 @@ namespace HuluLauncher
                 // Center.
                 if (procs2.Length > 0)
                 {
-                    _huluDesktop = procs2[0];
-                    SendMessage(_huluDesktop.MainWindowHandle, WM_SYSCOMMAND, SC_MAXIMIZE, 0);
+                    huluDesktop = procs2[0];
+                    SendMessage(huluDesktop.MainWindowHandle, WM_SYSCOMMAND, SC_MAXIMIZE, 0);
 
                     if (_mediaCenterProcess != null)
                     {
                         SendMessage(_mediaCenterProcess.MainWindowHandle, WM_SYSCOMMAND, SC_MINIMIZE, 0);
                     }
-                    SetForegroundWindow(_huluDesktop.MainWindowHandle);
+                    SetForegroundWindow(huluDesktop.MainWindowHandle);
                     ShowCursor(false);
                     SetCursorPos(screenBounds.Width + 5000, 0);
 
@@ -211,8 +211,8 @@ namespace HuluLauncher
 
                     // Blocks the add-in thread until the player exits, either by the user or by
                     // the watch timer's CloseMainWindow.
-                    _huluDesktop.WaitForExit();
-                    _huluDesktop.Dispose();
+                    huluDesktop.WaitForExit();
+                    huluDesktop.Dispose();
                 }
 
                 if (_mediaCenterProcess != null)
