@@ -128,9 +128,6 @@ namespace HuluLauncher
         {
             try
             {
-                Dictionary<String, object> dictionary = new Dictionary<string, object>();
-                dictionary["Application"] = this;
-
                 Rectangle screenBounds = Screen.PrimaryScreen.Bounds;
                 ShowCursor(false);
                 // Hides the cursor by parking it well past the right edge of the primary screen,
